@@ -1,0 +1,3 @@
+namespace Tvsu.Service.Common.InterProcessComm.NamedPipes
+{
+}
