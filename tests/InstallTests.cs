@@ -41,5 +41,26 @@ namespace Tvsu.Service.Tests
         {
             Assert.Equal(-1, CommandLauncher.Main(new string[0]));
         }
+
+        [Theory]
+        [InlineData("/i", "SUService.exe")]
+        [InlineData("/u", "/u SUService.exe")]
+        public void RunsInstallUtilAndReturnsItsExitCode(string job, string arguments)
+        {
+            string installUtil = Path.Combine(folder, "v4.0.30319", "installUtil.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(installUtil));
+            File.WriteAllText(installUtil, "#!/bin/sh\necho \"$@\" > " + folder + "/arguments\nexit 3\n");
+            Process.Start("chmod", "+x " + installUtil).WaitForExit();
+
+            Assert.Equal(3, CommandLauncher.Main(new[] { job }));
+            Assert.Equal(arguments, File.ReadAllText(Path.Combine(folder, "arguments")).Trim());
+        }
+
+        [Fact]
+        public void ReturnsMinusTwoWithoutInstallUtil()
+        {
+            Assert.Equal(-2, CommandLauncher.Main(new[] { "/i" }));
+            Assert.Equal(-2, CommandLauncher.Main(new[] { "/u" }));
+        }
     }
 }
