@@ -1,0 +1,35 @@
+// Stands in for the SUService Windows service: serves the SUPipeServer pipe, runs each command line handed to it and writes back its exit code.
+using System;
+using System.IO;
+using System.IO.Pipes;
+using Tvsu.Service.Common.CommandExecutor;
+using Tvsu.Service.Common.Util;
+
+namespace Tvsu.Service.Stubs
+{
+    public class SUService
+    {
+        public static void Main()
+        {
+            while (true)
+            {
+                using (NamedPipeServerStream pipe = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, 1))
+                {
+                    try
+                    {
+                        pipe.WaitForConnection();
+                        string command = new StreamReader(pipe).ReadLine();
+                        ServiceLogger.Instance.Info("SUService executing: " + command);
+                        StreamWriter writer = new StreamWriter(pipe);
+                        writer.WriteLine(Executor.Instance(command).Execute());
+                        writer.Flush();
+                    }
+                    catch (Exception e)
+                    {
+                        ServiceLogger.Instance.Severe("SUService error serving the pipe", e);
+                    }
+                }
+            }
+        }
+    }
+}
