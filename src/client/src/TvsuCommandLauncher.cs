@@ -20,7 +20,7 @@ namespace Tvsu.Service.Client
         const string subKey = "SOFTWARE\\Microsoft\\.NETFramework";
         const string TVSU_SERVICE_FILE = "SUService.exe";
         const string INSTALL_UTIL_FILE2_0 = "v2.0.50727\\installUtil.exe";
-        const string INSTALL_UTIL_FILE3_0 = "v4.0.30319\\installUtil.exe";
+        const string INSTALL_UTIL_FILE4_0 = "v4.0.30319\\installUtil.exe";
         const string KEY_NAME = "InstallRoot";
         const string INSTALL = "/i";
         const string UNINSTALL = "/u";
@@ -28,7 +28,7 @@ namespace Tvsu.Service.Client
         const string SERVICENAME = "suservice";
         const string STOP = "stop";
         const string DELETE = "delete";
-        const string ServiceController = "sc.exe";
+        const string SERVICE_CONTROL_TOOL = "sc.exe";
         const int lengthOfSecurityCode = 40;
         static string installUtil = null;
         static Mutex commandLauncherMutex = null;
@@ -92,9 +92,9 @@ namespace Tvsu.Service.Client
                         {
                             try
                             {
-                                if (InstallService(ServiceController, STOP + " " + SERVICENAME) != int.MinValue)
+                                if (InstallService(SERVICE_CONTROL_TOOL, STOP + " " + SERVICENAME) != int.MinValue)
                                 {
-                                    return InstallService(ServiceController, DELETE + " " + SERVICENAME);
+                                    return InstallService(SERVICE_CONTROL_TOOL, DELETE + " " + SERVICENAME);
                                 }
                                 else
                                 {
@@ -136,7 +136,7 @@ namespace Tvsu.Service.Client
             {
                 return installUtil;
             }
-            installUtil = ReadRegKey(KEY_NAME)  + INSTALL_UTIL_FILE3_0;
+            installUtil = ReadRegKey(KEY_NAME)  + INSTALL_UTIL_FILE4_0;
             if (FileExists(installUtil))
             {
                 return installUtil;
