@@ -147,7 +147,7 @@ namespace Tvsu.Service.Client
         private static int ExecuteCommandLine(string command)
         {
             int iExitCode = int.MinValue;
-            DateTime duration = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             ServiceLogger.Instance.Info("The current user is a limited user, the request will be handled by suservice -System context-");
             IInterProcessConnection pipeConnection = null;
             try
@@ -173,7 +173,7 @@ namespace Tvsu.Service.Client
                 ReleaseCommandLauncherMutex();
             }
 
-            ServiceLogger.Instance.Info("Command execution duration was: " + ((long)DateTime.Now.Subtract(duration).TotalMilliseconds).ToString() + " Miliseconds");
+            ServiceLogger.Instance.Info("Command execution duration was: " + ((long)DateTime.Now.Subtract(startTime).TotalMilliseconds).ToString() + " Miliseconds");
             return iExitCode;
         }
 
@@ -286,12 +286,12 @@ namespace Tvsu.Service.Client
 
         private static int GetParentProcessID()
         {
-            int iParentPID = Process.GetCurrentProcess().Id;
+            int iCurrentPID = Process.GetCurrentProcess().Id;
             int iParentProcessId = 0;
 
             try
             {
-                ManagementObjectSearcher mos = new ManagementObjectSearcher("Select * from win32_process where handle=" + iParentPID);
+                ManagementObjectSearcher mos = new ManagementObjectSearcher("Select * from win32_process where handle=" + iCurrentPID);
 
                 if (mos != null)
                 {
@@ -337,11 +337,11 @@ namespace Tvsu.Service.Client
         {
             try
             {
-                Process callerSNP = Process.GetProcessById(GetParentProcessID());
+                Process callerProcess = Process.GetProcessById(GetParentProcessID());
 
-                if (callerSNP != null)
+                if (callerProcess != null)
                 {
-                    String filePath = callerSNP.MainModule.FileName;
+                    String filePath = callerProcess.MainModule.FileName;
                     String fileName = Path.GetFileName(filePath);
 
                     //Check invoke and invokee is in valid list
