@@ -11,23 +11,27 @@ namespace Tvsu.Service.Stubs
     {
         public static void Main()
         {
+            NamedPipeServerStream pipe = null;
             while (true)
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, 1))
+                NamedPipeServerStream next = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                if (pipe != null)
                 {
-                    try
-                    {
-                        pipe.WaitForConnection();
-                        string command = new StreamReader(pipe).ReadLine();
-                        ServiceLogger.Instance.Info("SUService executing: " + command);
-                        StreamWriter writer = new StreamWriter(pipe);
-                        writer.WriteLine(Executor.Instance(command).Execute());
-                        writer.Flush();
-                    }
-                    catch (Exception e)
-                    {
-                        ServiceLogger.Instance.Severe("SUService error serving the pipe", e);
-                    }
+                    pipe.Dispose();
+                }
+                pipe = next;
+                try
+                {
+                    pipe.WaitForConnection();
+                    string command = new StreamReader(pipe).ReadLine();
+                    ServiceLogger.Instance.Info("SUService executing: " + command);
+                    StreamWriter writer = new StreamWriter(pipe);
+                    writer.WriteLine(Executor.Instance(command).Execute());
+                    writer.Flush();
+                }
+                catch (Exception e)
+                {
+                    ServiceLogger.Instance.Severe("SUService error serving the pipe", e);
                 }
             }
         }
